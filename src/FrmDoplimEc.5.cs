@@ -1,0 +1,424 @@
+using System;
+using System.ComponentModel;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using System.Timers;
+using System.Windows.Forms;
+using Mapster;
+using Microsoft.Web.WebView2.Core;
+using Microsoft.Web.WebView2.Core.DevToolsProtocolExtension.DOM;
+using Newtonsoft.Json;
+using Serenity.ComponentModel;
+using Serenity.Extensions;
+using Shared;
+using Sunny.UI;
+using Sunny.UI.Win32;
+using WebView2.DevTools.Dom;
+using WebView2.DevTools.Dom.Input;
+
+namespace Obsalin;
+
+[ClassInterface(ClassInterfaceType.AutoDual)]
+[ComVisible(true)]
+public partial class FrmDoplimEc : FrmWithCallBack
+{
+	public async Task DetailV2()
+	{
+		int step = 0;
+		async Task WaitIntervalAsync()
+		{
+			step = 22;
+			int num2 = new RandomGenerator().RandomNumber(Session.Cfg.IntervalDetailMin, Session.Cfg.IntervalDetailMax);
+			ShowWaiting(num2);
+			await Task.Delay(num2 * 1000);
+		}
+		Session.LastProcess = "";
+		string lastUrl = "";
+		try
+		{
+			step = 1;
+			int index = 0;
+			int total = Session.Targets.Count;
+			Invoke((Action)delegate
+			{
+				Progres.Value = 0;
+				Progres.Visible = true;
+				Progres.Minimum = 0;
+				Progres.Maximum = total;
+			});
+			step = 2;
+			foreach (LeadTarget item in Session.Targets.ToList())
+			{
+				if (!Session.IsProcessing)
+				{
+					return;
+				}
+				step = 3;
+				Lead target = item.Adapt<Lead>();
+				index++;
+				lastUrl = target.Url;
+				AddLog(string.Format("{0}/{1}{2}{3}", Sunny.UI.BaseConfig<TranslationTexts>.Current.GetDetail, index, total, target.Name), "", true);
+				await Browser.NavigateAndWaitAsync(target.Url, 30000);
+				await Task.Delay(500);
+				if (!Session.IsProcessing)
+				{
+					return;
+				}
+				step = 4;
+				var val = await base.Driver.FindElementSafe("cc(%:\u0017/#\"8-%\"?d\u000C/ -??`k)>>#>\u0013x|xke\u0011", true);
+				if (val != null)
+				{
+					AddLog(string.Format("㈣㈁㈐㈠㈁㈐㈅㈍㈈㉄㈗㈐㈁㈔㉄\u321F㉔㈙㉄㉞㉄\u321F㉕㈙㉄㉉㉄\u321F㉖㈙", step, target.Url, Sunny.UI.BaseConfig<TranslationTexts>.Current.DetailDataNotFound), "撝撫撸撤", true);
+					Session.Targets.RemoveAll((LeadTarget x) => x.Url == target.Url);
+					await WaitIntervalAsync();
+					continue;
+				}
+				step = 12;
+				var nameElement = await base.Driver.FindElementSafe("", true);
+				if (nameElement != null)
+				{
+					target.Name = await nameElement.EvaluateFunctionAsync<string>("⾸⿽\u2FE0\u2FE3⿽⾸⿳⾴⾳⾳⾸⾯⾉⾸⾥⾩", nameElement);
+				}
+				var photoElement = await base.Driver.FindElementSafe("", true);
+				if (photoElement != null)
+				{
+					target.Photo = await photoElement.EvaluateFunctionAsync<string>("", photoElement);
+				}
+				step = 5;
+				string extId = target.ExtId;
+				if (string.IsNullOrEmpty(extId))
+				{
+					var linkElement = await base.Driver.FindElementSafe("", true);
+					if (linkElement != null)
+					{
+						string baseUri = await linkElement.GetBaseUriAsync();
+						baseUri = StringHelper.GetBetween(baseUri, "閬閡门", "抽");
+						extId = baseUri;
+						target.ExtId = extId;
+					}
+				}
+				string profileUrl = "";
+				var profileLink = await base.Driver.FindElementSafe("", true);
+				if (profileLink != null)
+				{
+					profileUrl = await profileLink.EvaluateFunctionAsync<string>("", profileLink);
+					if (!string.IsNullOrEmpty(profileUrl))
+					{
+						if (profileUrl.Contains("蔓蔕蔃蔔蔕"))
+						{
+							target.ExtId = profileUrl.GetAfter("");
+						}
+					}
+				}
+				step = 6;
+				if (string.IsNullOrEmpty(extId))
+				{
+					AddLog(string.Format("", step, target.Url, Sunny.UI.BaseConfig<TranslationTexts>.Current.LinkToUserNotFound), "⿈⿿⿿\u2FE2⿿", true);
+					Session.Targets.RemoveAll((LeadTarget x) => x.Url == target.Url);
+					await WaitIntervalAsync();
+					continue;
+				}
+				step = 7;
+				Lead lead = Result.Datas.Where((Lead x) => x.ExtId == target.ExtId).FirstOrDefault();
+				if (lead != null)
+				{
+					AddLog(string.Format("", step, target.Url, Sunny.UI.BaseConfig<TranslationTexts>.Current.DuplicateData), "", true);
+					Session.Targets.RemoveAll((LeadTarget x) => x.Url == target.Url);
+					await WaitIntervalAsync();
+					continue;
+				}
+				step = 9;
+				var val2 = await base.Driver.FindElementSafe("", true);
+				if (val2 != null)
+				{
+					await val2.ScrollIntoViewIfNeededAsync();
+					await val2.ClickAsync();
+					await Task.Delay(3000);
+					var val3 = await base.Driver.WaitElementSafe("", throwOnNotFound: true, 30000);
+					if (val3 != null)
+					{
+						target.Phone = await val3.GetInnerTextAsync();
+						target.Phone = target.Phone.ReplaceByEmpty(new string[4] { "炁", "䇦", "穝", "雪" }).Trim();
+						if (target.Phone.Contains("\uE8F6"))
+						{
+							await val2.ClickAsync();
+							await Task.Delay(2000);
+							var refreshed = await base.Driver.WaitElementSafe("", throwOnNotFound: true, 30000);
+							if (refreshed != null)
+							{
+								target.Phone = await val3.GetInnerTextAsync();
+								target.Phone = target.Phone.ReplaceByEmpty(new string[4] { "⨉", "鐞", "ꤽ", "֩" }).Trim();
+							}
+						}
+						if (!string.IsNullOrEmpty(target.Phone))
+						{
+							string variable = target.Phone.Substring(0, 2);
+							if (variable == "\uDC65\uDC65")
+							{
+								string variable2 = target.Phone.GetAfter(variable);
+								target.Phone = "\uEB63" + variable2;
+							}
+							variable = target.Phone.Substring(0, 1);
+							if (variable == "ቊ")
+							{
+								target.Phone = target.Phone.GetAfter(variable);
+							}
+						}
+					}
+				}
+				step = 10;
+				var val4 = await base.Driver.FindElementSafe("ݹݹܷ܍ܖܿܲݫݱܴܢܸ܉ܡܾܷܢܢܥܷܦܦݱ܋", true);
+				if (val4 != null)
+				{
+					await val4.ScrollIntoViewIfNeededAsync();
+					await Task.Delay(1000);
+					var val5 = await base.Driver.WaitElementSafe("", throwOnNotFound: true, 30000);
+					if (val5 != null)
+					{
+						target.Phone2 = await val5.EvaluateFunctionAsync<string>("", val5);
+						target.Phone2 = StringHelper.GetBetween(target.Phone2, "꾘꾜", "旆").ReplaceByEmpty(new string[1] { "흏" }).Trim();
+						if (!string.IsNullOrEmpty(target.Phone2))
+						{
+							string prefix3 = target.Phone2.Substring(0, 3);
+							if (prefix3 == "툯툣툩")
+							{
+								target.Phone2 = target.Phone2.GetAfter(prefix3);
+							}
+							string prefix2 = target.Phone2.Substring(0, 2);
+							if (prefix2 == "扻扻")
+							{
+								string rest = target.Phone2.GetAfter(prefix2);
+								target.Phone2 = "ⵂ" + rest;
+							}
+							string prefix1 = target.Phone2.Substring(0, 1);
+							if (prefix1 == "ﱠ")
+							{
+								target.Phone2 = target.Phone2.GetAfter(prefix1);
+							}
+						}
+					}
+				}
+				step = 26;
+				if (!string.IsNullOrEmpty(profileUrl))
+				{
+					await Browser.NavigateAndWaitAsync(profileUrl, 30000);
+					var profileReady = await base.Driver.WaitElementSafe("", throwOnNotFound: true, 30000);
+					if (profileReady != null)
+					{
+						step = 27;
+						var infoElement = await base.Driver.WaitElementSafe("", throwOnNotFound: true, 30000);
+						if (infoElement != null)
+						{
+							string innerTextAsync = await infoElement.GetInnerTextAsync();
+							if (innerTextAsync.Contains("챁챰챹쳼챳챺챻챺"))
+							{
+								if (string.IsNullOrEmpty(target.Phone))
+								{
+									target.Phone = StringHelper.GetBetween(innerTextAsync, "", "珒").TrimStart();
+									if (!string.IsNullOrEmpty(target.Phone))
+									{
+										string variable = target.Phone.Substring(0, 2);
+										if (variable == "噐噐")
+										{
+											string variable2 = target.Phone.GetAfter(variable);
+											target.Phone = "蒩" + variable2;
+										}
+										variable = target.Phone.Substring(0, 1);
+										if (variable == "꿗")
+										{
+											target.Phone = target.Phone.GetAfter(variable);
+										}
+									}
+								}
+								if (string.IsNullOrEmpty(target.Phone2))
+								{
+									target.Phone2 = StringHelper.GetBetween(innerTextAsync, "⪙⫇⫶⫿⩺⫵⫼⫽⫼⪩", "揯").TrimStart();
+									if (!string.IsNullOrEmpty(target.Phone2))
+									{
+										string variable = target.Phone2.Substring(0, 2);
+										if (variable == "\uE550\uE550")
+										{
+											string variable2 = target.Phone2.GetAfter(variable);
+											target.Phone2 = "荠" + variable2;
+										}
+										variable = target.Phone2.Substring(0, 1);
+										if (variable == "⛢")
+										{
+											target.Phone2 = target.Phone2.GetAfter(variable);
+										}
+									}
+								}
+							}
+							target.Website = StringHelper.GetBetween(innerTextAsync, "", "뗀").TrimStart();
+							target.State = StringHelper.GetBetween(innerTextAsync, "", "㩃").TrimStart();
+							target.Address = innerTextAsync.GetAfter("").TrimStart();
+							target.City = StringHelper.GetBetween(innerTextAsync, "", "\uE3AD").TrimStart();
+							if (target.Website.Contains("⦰⦑⧞⦽⦟⦌⦙⦟⦚⦑"))
+							{
+								target.Website = null;
+							}
+							if (target.State.Contains(""))
+							{
+								target.State = null;
+							}
+							if (target.Address.Contains(""))
+							{
+								target.Address = null;
+							}
+							if (target.City.Contains(""))
+							{
+								target.City = null;
+							}
+						}
+					}
+				}
+				if (!string.IsNullOrEmpty(target.Website))
+				{
+					if (target.Website.Contains(""))
+					{
+						target.Website = null;
+					}
+					else if (target.Website.Contains("⣿⣸⣥⣢⣷⣱⣤⣷⣻"))
+					{
+						target.Website = null;
+					}
+					else if (target.Website.Contains(""))
+					{
+						target.Website = null;
+					}
+				}
+				if (!string.IsNullOrEmpty(target.Phone2))
+				{
+					string phoneTail = target.Phone.Substring(5);
+					string phone2Tail = target.Phone2.Substring(8);
+					if (phoneTail == phone2Tail)
+					{
+						target.Phone2 = null;
+					}
+				}
+				step = 16;
+				string phonePrefix = StringHelper.GetBetween(Session.Cfg.PhoneFormat, "ꫳ", "쯙");
+				step = 17;
+				if (!string.IsNullOrEmpty(target.Phone))
+				{
+					if (!Regex.IsMatch(target.Phone, "" + phonePrefix + "\uEDF7\uEDD5" + phonePrefix))
+					{
+						int num = phonePrefix.Replace("挈", "").Length;
+						string pattern = "様榯様槠槿" + num + "幕";
+						string digits = Regex.Replace(target.Phone, pattern, "");
+						target.Phone = phonePrefix + digits;
+					}
+					target.Phone = target.Phone.ReplaceByEmpty(new string[6] { "뀍", "ﴋ", "쏜", "궴", "俓", "ᝠ" });
+					string variable = "₀" + phonePrefix;
+					target.Phone = Regex.Replace(target.Phone, variable, "혘");
+				}
+				step = 18;
+				if (!string.IsNullOrEmpty(target.Phone2))
+				{
+					if (!Regex.IsMatch(target.Phone2, "" + phonePrefix + "㵳㵑" + phonePrefix))
+					{
+						int num = phonePrefix.Replace("㍕", "").Length;
+						string pattern = "痹疎痹痁痞" + num + "㎅";
+						string digits = Regex.Replace(target.Phone2, pattern, "");
+						target.Phone2 = phonePrefix + digits;
+					}
+					target.Phone2 = target.Phone2.ReplaceByEmpty(new string[6] { "䭐", "肾", "懶", "\u1779", "끬", "톀" });
+					string variable = "鉔" + phonePrefix;
+					target.Phone2 = Regex.Replace(target.Phone2, variable, "ペ");
+				}
+				step = 15;
+				target.Country = "";
+				target.Search = Session.SearchKeyword;
+				target.Category = Session.Category;
+				step = 21;
+				if (!string.IsNullOrEmpty(target.Phone))
+				{
+					target.Phone = StringHelper.FormatPhone(target.Phone, Session.Cfg.PhoneFormat, Session.Cfg.FilterPhoneInitial);
+				}
+				if (!string.IsNullOrEmpty(target.Phone2))
+				{
+					target.Phone2 = StringHelper.FormatPhone(target.Phone2, Session.Cfg.PhoneFormat, Session.Cfg.FilterPhoneInitial);
+				}
+				if (target.Phone == target.Phone2)
+				{
+					target.Phone2 = null;
+				}
+				if (string.IsNullOrEmpty(target.Phone))
+				{
+					target.Phone = target.Phone2;
+					target.Phone2 = null;
+				}
+				lead = Result.Datas.Where((Lead x) => x.Url == target.Url).FirstOrDefault();
+				if (lead != null)
+				{
+					AddLog(string.Format("{0}/{1}{2}", step, target.Url, Sunny.UI.BaseConfig<TranslationTexts>.Current.DuplicateData), "淃淤淬淥", true);
+					Session.Targets.RemoveAll((LeadTarget x) => x.Url == target.Url);
+				}
+				else
+				{
+					lead = Result.Datas.Where((Lead x) => x.Name == target.Name && x.State == target.State && x.City == target.City).FirstOrDefault();
+					if (lead != null)
+					{
+						AddLog(string.Format("{0}/{1}{2}", step, target.Url, Sunny.UI.BaseConfig<TranslationTexts>.Current.DuplicateData), "", true);
+						Session.Targets.RemoveAll((LeadTarget x) => x.Url == target.Url);
+					}
+					else
+					{
+						step = 19;
+						Session.Targets.RemoveAll((LeadTarget x) => x.Url == target.Url);
+						Result.AddData(target);
+						Session.LastUpdate = DateTime.Now;
+						SaveSession(false);
+						((dynamic)FrmMenu).AddLogWithData(Account, Result.Datas.Count.ToString());
+						step = 20;
+						Invoke((Action)delegate
+						{
+							UIProcessBar progres = Progres;
+							int value = progres.Value;
+							Progres.Value = value + 1;
+						});
+						step = 21;
+						if (Session.IsDebug)
+						{
+							AddLog(JsonConvert.SerializeObject(target), "", true);
+						}
+						if (!Session.IsProcessing)
+						{
+							return;
+						}
+					}
+				}
+				await WaitIntervalAsync();
+			}
+			step = 23;
+			StopScrape();
+			timerSaveSetting.Enabled = false;
+			Session.LastProcess = "";
+			Session.LastUpdate = DateTime.Now;
+			SaveSession(false);
+			step = 24;
+			int timeout = 10000;
+			for (int i = 0; i < timeout / 100; i++)
+			{
+				int num3 = Result.Datas.Count((Lead x) => x.Progres < 2);
+				if (num3 == 0)
+				{
+					break;
+				}
+				await Task.Delay(100);
+			}
+			step = 25;
+			base.Browser.WebView.CoreWebView2.Navigate(lastUrl);
+			string completed = Sunny.UI.BaseConfig<TranslationTexts>.Current.Completed.Replace("", ToolName);
+			AddLog(completed, "偶偑偙偐", true);
+			ShowSuccessDialog(completed, true);
+		}
+		catch (Exception exc)
+		{
+			AddLog(string.Format("", step, exc.Message), "", true);
+		}
+	}
+}

@@ -1,0 +1,35 @@
+using AngleSharp;
+using AngleSharp.Dom;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace Obsalin
+{
+    public class ZooplaCoUkUser
+    {
+        [JsonProperty("data")]
+        public ZooplaCoUkUserData UserData { get; set; }
+    }
+
+    public class ZooplaCoUkUserData
+    {
+        public string about { get; set; }
+        public bool anonymous { get; set; }
+        public bool has_phone { get; set; }
+        [JsonProperty("id")]
+        public int Id { get; set; }
+        public ZooplaCoUkUserImages[] images { get; set; }
+        public bool is_banned { get; set; }
+        public bool is_business { get; set; }
+        public bool is_phone_visible { get; set; }
+        [JsonProperty("lang")]
+        public string Language { get; set; }
+        public object locations { get; set; }
+        [JsonProperty("name")]
+        public string DisplayName { get; set; }
+        public bool name_provided { get; set; }
+        public string phone { get; set; }
+        public ZooplaCoUkShowroomAddress showroom_address { get; set; }
+        public string verification_status { get; set; }
+    }
+}
