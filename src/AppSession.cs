@@ -18,6 +18,8 @@ namespace Obsalin
         public string LastProcess { get; set; }
         public string SearchKeyword { get; set; }
         public string Category { get; set; }
+        /// <summary>The results file that the results grid writes, once it holds results.</summary>
+        public string LimitFile { get; set; }
         /// <summary>
         /// Defaults to 10 targets when the caller does not set a limit.
         /// </summary>

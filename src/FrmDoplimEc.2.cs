@@ -27,14 +27,6 @@ namespace Obsalin
           return CategoryId;
         }
 
-        public void ShowWaiting(int inSecond)
-        {
-            Invoke(new Action(() => {
-                AddLog("Berhenti sejenak " + inSecond.ToString() + " detik...");
-                Thread.Sleep(inSecond * 1000);
-            }));
-        }
-
         public void AddLog(string Message, string Category = "Info", bool AddToDebug = true)
         {
             Log?.AddData(ToolName, Message, Category, AddToDebug);
@@ -64,10 +56,6 @@ namespace Obsalin
 
             Log?.Translate();
             Result?.Translate();
-        }
-
-        public async void ScrollAndNextPage()
-        {
         }
 
 

@@ -1,6 +1,5 @@
 using System;
 using Microsoft.Web.WebView2.Core;
-using Obsalin.Shared;
 using Sunny.UI;
 
 namespace Obsalin
@@ -29,7 +28,7 @@ namespace Obsalin
                 BtnProses.Enabled = true;
                 timerSaveSetting.Enabled = true;
                 timerSaveToDb.Enabled = true;
-                GetDetail();
+                DetailV2();
             }
         }
 

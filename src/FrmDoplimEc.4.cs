@@ -4,16 +4,12 @@ using System.Windows.Forms;
 using Microsoft.CSharp;
 using Microsoft.Web.WebView2.Core;
 using Newtonsoft.Json;
-using Obsalin.Library.Browser;
 using Sunny.UI;
-using Sunny.UI.Win32;
 using WebView2.DevTools.Dom;
 using static Newtonsoft.Json.JsonConvert;
 
 namespace Obsalin;
 
-[System.Runtime.InteropServices.ClassInterface(System.Runtime.InteropServices.ClassInterfaceType.AutoDual)]
-[System.Runtime.InteropServices.ComVisible(true)]
 public partial class FrmDoplimEc : FrmWithCallBack
 {
     public new async void Initialize()
@@ -21,7 +17,7 @@ public partial class FrmDoplimEc : FrmWithCallBack
         BtnProses.Enabled = true;
         BtnActions.Enabled = true;
 
-        AddLog(BaseConfig<TranslationTexts>.Current.ReadyToStart, "Target tercapai", error: true);
+        AddLog(BaseConfig<TranslationTexts>.Current.ReadyToStart, "Target tercapai", AddToDebug: true);
 
         if (IsLastSessionNotCompleted)
         {

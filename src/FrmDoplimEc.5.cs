@@ -9,20 +9,12 @@ using System.Timers;
 using System.Windows.Forms;
 using Mapster;
 using Microsoft.Web.WebView2.Core;
-using Microsoft.Web.WebView2.Core.DevToolsProtocolExtension.DOM;
 using Newtonsoft.Json;
-using Serenity.ComponentModel;
-using Serenity.Extensions;
-using Shared;
 using Sunny.UI;
-using Sunny.UI.Win32;
 using WebView2.DevTools.Dom;
-using WebView2.DevTools.Dom.Input;
 
 namespace Obsalin;
 
-[ClassInterface(ClassInterfaceType.AutoDual)]
-[ComVisible(true)]
 public partial class FrmDoplimEc : FrmWithCallBack
 {
 	public async Task DetailV2()
@@ -35,7 +27,7 @@ public partial class FrmDoplimEc : FrmWithCallBack
 			ShowWaiting(num2);
 			await Task.Delay(num2 * 1000);
 		}
-		Session.LastProcess = "";
+		Session.LastProcess = global::Module1.SERT("ঐলণওলণশা\u09BB", 335677911);
 		string lastUrl = "";
 		try
 		{
@@ -400,6 +392,7 @@ public partial class FrmDoplimEc : FrmWithCallBack
 			Session.LastUpdate = DateTime.Now;
 			SaveSession(false);
 			step = 24;
+			timerSaveToDb.Start();
 			int timeout = 10000;
 			for (int i = 0; i < timeout / 100; i++)
 			{
@@ -412,7 +405,7 @@ public partial class FrmDoplimEc : FrmWithCallBack
 			}
 			step = 25;
 			base.Browser.WebView.CoreWebView2.Navigate(lastUrl);
-			string completed = Sunny.UI.BaseConfig<TranslationTexts>.Current.Completed.Replace("", ToolName);
+			string completed = Sunny.UI.BaseConfig<TranslationTexts>.Current.Completed.Replace("$PluginName", ToolName);
 			AddLog(completed, "偶偑偙偐", true);
 			ShowSuccessDialog(completed, true);
 		}

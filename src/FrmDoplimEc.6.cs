@@ -7,10 +7,7 @@ using AngleSharp;
 using AngleSharp.Dom;
 using AngleSharp.Io;
 using Sunny.UI;
-using WinUIHelper;
 using WebView2.DevTools.Dom;
-using Microsoft.Web.WebView2.Core.DevToolsProtocolExtension.DOM;
-using static Obsalin.globalUtilities;
 
 namespace Obsalin
 {

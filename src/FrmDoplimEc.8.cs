@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using Sunny.UI;
 using WebView2.DevTools.Dom;
-using WebView2.DevTools.Dom.Input;
-using Microsoft.Web.WebView2.Core.DevToolsProtocolExtension.DOM;
 using System.Threading.Tasks;
 
 namespace Obsalin
@@ -52,8 +50,8 @@ namespace Obsalin
                                 idx = 12;
                                 Session.IsStopScroll = true;
                                 AddLog(BaseConfig<TranslationTexts>.Current.ReachedLimitList, "", true);
-                                await GetList();
-                                GetDetail();
+                                await GetDataDosyas();
+                                DetailV2();
                                 return;
                             }
                             else
@@ -64,8 +62,8 @@ namespace Obsalin
                                     idx = 11;
                                     Session.IsStopScroll = true;
                                     AddLog(string.Format("{0} {1}", BaseConfig<TranslationTexts>.Current.ReachedLimitScroll, Session.ScrollKe), Module1.SERT("鱅鱢鱪鱣", 1771281420), true);
-                                    await GetList();
-                                    GetDetail();
+                                    await GetDataDosyas();
+                                    DetailV2();
                                     return;
                                 }
                                 else
@@ -82,7 +80,7 @@ namespace Obsalin
                     }
 
                     idx = 13;
-                    var data = await GetList();
+                    var data = await GetDataDosyas();
                     var i = data.Count;
 
                     if (Session.IsDebug)
@@ -96,7 +94,7 @@ namespace Obsalin
                     {
 
                         idx = 15;
-                        await GetList();
+                        await GetDataDosyas();
                         if (!Session.IsProcessing)
                             return;
 
@@ -115,7 +113,7 @@ namespace Obsalin
                             {
                                 idx = 19;
                                 Session.IsStopScroll = true;
-                                GetDetail();
+                                DetailV2();
                                 return;
                             }
 
@@ -154,7 +152,7 @@ namespace Obsalin
                         {
                             Session.IsStopScroll = true;
                             AddLog(string.Format("{0} {1} {2}", BaseConfig<TranslationTexts>.Current.ReachedLimitTarget, Session.TargetLimit, BaseConfig<TranslationTexts>.Current.Data), Module1.SERT("蔳蔔蔜蔕", 1406436730), true);
-                            GetDetail();
+                            DetailV2();
                             return;
                         }
                     }

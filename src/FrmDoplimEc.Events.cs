@@ -1,5 +1,4 @@
 using System;
-using Obsalin.Library.Browser;
 using Sunny.UI;
 using static Newtonsoft.Json.JsonConvert;
 using static Module1;
@@ -9,7 +8,6 @@ using System.Runtime.CompilerServices;
 using CallSite = System.Runtime.CompilerServices.CallSite;
 using Binder = Microsoft.CSharp.RuntimeBinder.Binder;
 using System.Security.Policy;
-using Sunny.UI.Win32;
 
 namespace Obsalin;
 

@@ -21,7 +21,6 @@ using AngleSharp.Dom;
 using AngleSharp.Html.Parser;
 using Microsoft.CSharp.RuntimeBinder;
 using Newtonsoft.Json;
-using Z.ExtensionMethods;
 
 #pragma warning disable 1591
 
@@ -40,9 +39,7 @@ namespace Obsalin
         public int CountNewMessage = 0;
         private AxLog Log;
         private AxScrape Result;
-        private AxBrowser Browser;
         private AppSession Session;
-        private WebView2DevToolsContext Driver;
         private bool IsLastSessionNotCompleted = false;
         private DateTime LastUpdateSession = DateTime.Now;
         private List<string> LstStr = new List<string>();
@@ -240,6 +237,14 @@ namespace Obsalin
         private async void OnBrowserReady()
         {
             await GetLimitResults();
+            try
+            {
+                this.Invoke(new Action(() => Initialize()));
+            }
+            catch (Exception ex)
+            {
+                AddLog(Module1.SERT("", 734879817) + ex.Message, Module1.SERT("ﲣﲔﲔﲉﲔ", 977468646), true);
+            }
         }
 
         private async void OnDriverInitiated()
@@ -265,6 +270,17 @@ namespace Obsalin
             }, false);
 
             helper.Fetch.RequestPaused += Fetch_RequestPaused;
+            ScanWorker worker = new ScanWorker();
+            worker.Owner = this;
+            worker.Step = 0;
+            try
+            {
+                this.Invoke(new Action(worker.Start2));
+            }
+            catch (Exception ex)
+            {
+                AddLog(string.Format(Module1.SERT("", 748451380), worker.Step, ex.Message), Module1.SERT("ᅢᅕᅕᅈᅕ", 1413746983), true);
+            }
         }
 
         private void OnResponseFiltered(object sender, ObsalinEventArgs e)
