@@ -13,7 +13,7 @@ namespace Obsalin
         private void InitializeComponent()
         {
             components = new Container();
-            MainContainer = new UISplitContainer { Dock = DockStyle.Fill, SplitterDistance = 560 };
+            MainContainer = new UISplitContainer { Size = new Size(900, 600), SplitterDistance = 630, FixedPanel = FixedPanel.Panel2, Dock = DockStyle.Fill };
             Tab1 = new UITabControl { Dock = DockStyle.Fill };
             TabProcess = new TabPage();
             TabResult = new TabPage();
@@ -49,7 +49,7 @@ namespace Obsalin
                 BtnProses, BtnContinue, Progres, Waiting, BtnActions, BtnOtherOptions, btnLoadSetting, ClearCacheButton,
                 LblData, LblSaveToList, SaveToList, BtnAddList, BtnRefreshList, BtnExportToExcel });
             foreach (Control control in flow.Controls)
-                control.Width = 260;
+                control.Width = 240;
             BtnAddList.Text = "+";
             BtnRefreshList.Text = "↻";
             TabProcess.Controls.Add(flow);

@@ -71,8 +71,8 @@ namespace Obsalin
             Controls.Add(Tab1);
             Tab1.BringToFront();
 
-            Load += FrmZooplaCoUkSetting_Load;
             Load += (s, e) => CfgBefore = Session.Cfg.Adapt<AppSettings>();
+            Load += FrmZooplaCoUkSetting_Load;
             PhoneFormat.SelectedIndexChanged += PhoneFormat_SelectedIndexChanged;
             IsSaveOnlyHasPhone.CheckedChanged += IsSaveOnlyHasPhone_CheckedChanged;
             FilterPhoneInitial.TextChanged += FilterPhoneInitial_TextChanged;
@@ -83,12 +83,15 @@ namespace Obsalin
         /// <summary>OK writes every field back into the session's settings; Cancel keeps them as they were.</summary>
         protected override void OnFormClosing(FormClosingEventArgs e)
         {
-            if (!IsOK)
-            {
+            if (IsOK)
+                WriteBack(Session.Cfg);
+            else
                 Session.Cfg = CfgBefore;
-                return;
-            }
-            var cfg = Session.Cfg;
+            base.OnFormClosing(e);
+        }
+
+        private void WriteBack(AppSettings cfg)
+        {
             cfg.Username = Username.Text;
             cfg.Password = string.IsNullOrEmpty(Password.Text) ? "" : Password.Text.EncryptRSA(App.AuthorPrivKey);
             cfg.PhoneFormat = PhoneFormat.Text;
@@ -101,7 +104,6 @@ namespace Obsalin
             cfg.IntervalDetailMin = Seconds(IntervalDetailMin, cfg.IntervalDetailMin);
             cfg.IntervalDetailMax = Seconds(IntervalDetailMax, cfg.IntervalDetailMax);
             cfg.FilterUrls = FilterUrls.Text;
-            base.OnFormClosing(e);
         }
 
         private static int Seconds(UITextBox box, int before) => int.TryParse(box.Text, out int seconds) ? seconds : before;
