@@ -33,6 +33,7 @@ namespace Obsalin
                 if (Session.IsProcessing) SaveSession(false);
             };
             timerSaveToDb.Elapsed += OnTimerSaveToDb;
+            FormClosing += (s, a) => SaveSession(false);
             components.Add(timerSaveSetting);
             components.Add(timerSaveToDb);
 
