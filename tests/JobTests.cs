@@ -209,7 +209,7 @@ namespace Obsalin.Tests
         }
 
         [Fact]
-        public void The_limit_box_keeps_numbers_only()
+        public void The_limit_box_keeps_numbers_only_and_shows_the_limit_again_at_the_next_start()
         {
             var host = OpenHost();
             var limit = F<TextBox>(host.Tool, "LimitResults");
@@ -217,6 +217,9 @@ namespace Obsalin.Tests
             Ui(() => limit.Text = "2x");
             Assert.Equal(25, Session(host.Tool).TargetLimit);
             Close(host);
+            var again = OpenHost(App.PathSessions);
+            Assert.Equal("25", Ui(() => F<TextBox>(again.Tool, "LimitResults").Text));
+            Close(again);
         }
     }
 }
