@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using MiniExcelLibs;
 using Newtonsoft.Json;
@@ -15,6 +16,8 @@ namespace Obsalin.Tests
         private static readonly TranslationTexts T = TranslationTexts.Current;
 
         private static List<Log> Logs(FrmDoplimEc tool) => Ui(() => F<AxLog>(tool, "Log").Datas.ToList());
+
+        private static List<string> Rows(string sql) => Task.Run(() => NDb.QueryAsync(sql)).Result;
 
         private static AppSession Session(FrmDoplimEc tool) => F<AppSession>(tool, "Session");
 
@@ -75,7 +78,7 @@ namespace Obsalin.Tests
             Post(() => F<Button>(host.Tool, "BtnContinue").PerformClick());
             Answer("OK");
             Assert.Equal(new[] { "Flat", "House" }, Ui(() => F<AxScrape>(host.Tool, "Result").Datas.Select(l => l.Name).ToArray()));
-            Assert.Equal(2, NDb.QueryAsync("SELECT Url FROM Leads").Result.Count);
+            Assert.Equal(2, Rows("SELECT Url FROM Leads").Count);
             Assert.Empty(JsonConvert.DeserializeObject<AppSession>(File.ReadAllText(sessions + "843_1.json")).Targets);
             Close(host);
         }
@@ -89,7 +92,7 @@ namespace Obsalin.Tests
             Ui(() => result.AddData(NewLead("detail1.html", "020 7946 0000")));
             Ui(() => result.AddData(NewLead("detail2.html")));
             Until(() => result.Datas[0].Progres == 2, 10);
-            Assert.Equal(new[] { Site + "detail1.html" }, NDb.QueryAsync("SELECT Url FROM Leads").Result);
+            Assert.Equal(new[] { Site + "detail1.html" }, Rows("SELECT Url FROM Leads"));
             Assert.Equal(0, result.Datas[1].Progres);
             Close(host);
         }
@@ -156,7 +159,7 @@ namespace Obsalin.Tests
             Ui(() => F<AxScrape>(host.Tool, "Result").AddData(NewLead("detail1.html")));
             Post(() => F<Button>(host.Tool, "BtnAddList").PerformClick());
             Assert.Equal(R.MsgMyListEmpty, Answer("OK"));
-            Assert.Empty(NDb.QueryAsync("SELECT name FROM sqlite_master").Result);
+            Assert.Empty(Rows("SELECT name FROM sqlite_master"));
             Close(host);
         }
 
