@@ -20,7 +20,7 @@ namespace Obsalin
                 BtnActions.Enabled = false;
                 Progres.Visible = true;
                 BtnExportToExcel.Visible = false;
-                // Flags are set before GetDetail so the run starts with processing on and
+                // Flags are set before DetailV2 so the run starts with processing on and
                 // scrolling stopped.
                 Session.IsProcessing = true;
                 Session.IsStopScroll = true;
