@@ -111,7 +111,15 @@ namespace Obsalin
             DateTime end = DateTime.Now.AddMilliseconds(timeout);
             while (true)
             {
-                var found = await driver.FindElementSafe(xpath, true) == null ? new HtmlElement[0] : await driver.XPathAsync(xpath);
+                HtmlElement[] found;
+                try
+                {
+                    found = await driver.XPathAsync(xpath);
+                }
+                catch (Exception)
+                {
+                    found = new HtmlElement[0];
+                }
                 if (found.Length > 0)
                     return found;
                 if (DateTime.Now >= end)
