@@ -23,7 +23,7 @@ namespace Obsalin
 
             Log = new AxLog();
             TabLogs.Controls.Add(Log);
-            Result = new AxScrape(string.Concat(ToolId, "_", Account.Id, ".json"));
+            Result = new AxScrape(Path.GetFileName(SessionFile));
             Result.OpenUrl += OnResultOpenUrl;
             TabResult.Controls.Add(Result);
 
