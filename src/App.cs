@@ -68,6 +68,7 @@ namespace Obsalin
         public string FilterBlockedUrls { get; set; } = "Blocked URLs (one pattern a line, * for any text)";
         public string Filters { get; set; } = "Filters";
         public string GetDetail { get; set; } = "Get detail ";
+        public string GetList { get; set; } = "Get list";
         public string GoToPage { get; set; } = "Go to page";
         public string Interval { get; set; } = "Interval";
         public string IsDebug { get; set; } = "Debug";

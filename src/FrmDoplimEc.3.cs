@@ -70,7 +70,7 @@ namespace Obsalin
             timerSaveToDb.Enabled = false;
             // The idle state stamps the update time and saves the session, so every stop persists
             // where the run ended.
-            Session.LastUpdate = DateTime.Now;
+            Session.LastUpdate = DateTime.UtcNow;
             SaveSession(false);
         }
 

@@ -101,7 +101,7 @@ public partial class FrmDoplimEc : FrmWithCallBack
 					{
 						if (profileUrl.Contains("蔓蔕蔃蔔蔕"))
 						{
-							target.ExtId = profileUrl.GetAfter("");
+							extId = target.ExtId = profileUrl.GetAfter("");
 						}
 					}
 				}
@@ -141,7 +141,7 @@ public partial class FrmDoplimEc : FrmWithCallBack
 							var refreshed = await base.Driver.WaitElementSafe("", throwOnNotFound: true, 30000);
 							if (refreshed != null)
 							{
-								target.Phone = await val3.GetInnerTextAsync();
+								target.Phone = await refreshed.GetInnerTextAsync();
 								target.Phone = target.Phone.ReplaceByEmpty(new string[4] { "⨉", "鐞", "ꤽ", "֩" }).Trim();
 							}
 						}
@@ -282,7 +282,7 @@ public partial class FrmDoplimEc : FrmWithCallBack
 						target.Website = null;
 					}
 				}
-				if (!string.IsNullOrEmpty(target.Phone2))
+				if (!string.IsNullOrEmpty(target.Phone2) && target.Phone?.Length > 5 && target.Phone2.Length > 8)
 				{
 					string phoneTail = target.Phone.Substring(5);
 					string phone2Tail = target.Phone2.Substring(8);
@@ -362,7 +362,7 @@ public partial class FrmDoplimEc : FrmWithCallBack
 						step = 19;
 						Session.Targets.RemoveAll((LeadTarget x) => x.Url == target.Url);
 						Result.AddData(target);
-						Session.LastUpdate = DateTime.Now;
+						Session.LastUpdate = DateTime.UtcNow;
 						SaveSession(false);
 						((dynamic)FrmMenu).AddLogWithData(Account, Result.Datas.Count.ToString());
 						step = 20;
@@ -389,7 +389,7 @@ public partial class FrmDoplimEc : FrmWithCallBack
 			StopScrape();
 			timerSaveSetting.Enabled = false;
 			Session.LastProcess = "";
-			Session.LastUpdate = DateTime.Now;
+			Session.LastUpdate = DateTime.UtcNow;
 			SaveSession(false);
 			step = 24;
 			timerSaveToDb.Start();
@@ -404,7 +404,10 @@ public partial class FrmDoplimEc : FrmWithCallBack
 				await Task.Delay(100);
 			}
 			step = 25;
-			base.Browser.WebView.CoreWebView2.Navigate(lastUrl);
+			if (!string.IsNullOrEmpty(lastUrl))
+			{
+				base.Browser.WebView.CoreWebView2.Navigate(lastUrl);
+			}
 			string completed = Sunny.UI.BaseConfig<TranslationTexts>.Current.Completed.Replace("$PluginName", ToolName);
 			AddLog(completed, "偶偑偙偐", true);
 			ShowSuccessDialog(completed, true);
@@ -412,6 +415,7 @@ public partial class FrmDoplimEc : FrmWithCallBack
 		catch (Exception exc)
 		{
 			AddLog(string.Format("", step, exc.Message), "", true);
+			StopScrape();
 		}
 	}
 }

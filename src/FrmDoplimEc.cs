@@ -157,7 +157,7 @@ namespace Obsalin
             BtnOtherOptions.ShowWaiting();
             await ThreadingTasks.DelayUI(300);
 
-            var frm = new FrmOptDoplimEc(ToolId) { FrmMenu = FrmMenu, Account = Account };
+            using var frm = new FrmOptDoplimEc(ToolId) { FrmMenu = FrmMenu, Account = Account };
 
             if (frm.ShowDialog() == DialogResult.OK)
             {

@@ -114,7 +114,7 @@ namespace Obsalin
             LblOptions.Text = item.Options;
             IsSaveOnlyHasPhone.Text = item.IsSaveOnlyHasPhone;
             LblInterval.Text = item.Interval;
-            LblIntervalList.Text = item.GetDetail;
+            LblIntervalList.Text = item.GetList;
             LblIntervalNextPage.Text = item.NextPage;
             LblIntervalDetail.Text = item.GetDetail;
             LblSecond1.Text = item.Seconds;
