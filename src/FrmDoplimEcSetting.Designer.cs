@@ -31,17 +31,17 @@ namespace Obsalin
             LblInterval = new UILabel();
             LblIntervalList = new UILabel();
             IntervalListMin = new UITextBox { Width = 50 };
-            uiLabel11 = new UILabel { Text = "-", Width = 15 };
+            LblTo1 = new UILabel { Text = "-", Width = 15 };
             IntervalListMax = new UITextBox { Width = 50 };
             LblSecond1 = new UILabel();
             LblIntervalNextPage = new UILabel();
             IntervalNextPageMin = new UITextBox { Width = 50 };
-            uiLabel7 = new UILabel { Text = "-", Width = 15 };
+            LblTo2 = new UILabel { Text = "-", Width = 15 };
             IntervalNextPageMax = new UITextBox { Width = 50 };
             LblSecond2 = new UILabel();
             LblIntervalDetail = new UILabel();
             IntervalDetailMin = new UITextBox { Width = 50 };
-            uiLabel1 = new UILabel { Text = "-", Width = 15 };
+            LblTo3 = new UILabel { Text = "-", Width = 15 };
             IntervalDetailMax = new UITextBox { Width = 50 };
             LblSecond3 = new UILabel();
             BtnReset = new UISymbolButton { Width = 150 };
@@ -55,9 +55,9 @@ namespace Obsalin
                 new Control[] { LblLogin }, new Control[] { LblUsername, Username }, new Control[] { LblPassword, Password },
                 new Control[] { LblOptions }, new Control[] { LblPhoneFormat, PhoneFormat }, new Control[] { LblFilterPhoneInitial, FilterPhoneInitial },
                 new Control[] { FilterPhoneInitialInfo }, new Control[] { IsSaveOnlyHasPhone }, new Control[] { LblInterval },
-                new Control[] { LblIntervalList, IntervalListMin, uiLabel11, IntervalListMax, LblSecond1 },
-                new Control[] { LblIntervalNextPage, IntervalNextPageMin, uiLabel7, IntervalNextPageMax, LblSecond2 },
-                new Control[] { LblIntervalDetail, IntervalDetailMin, uiLabel1, IntervalDetailMax, LblSecond3 },
+                new Control[] { LblIntervalList, IntervalListMin, LblTo1, IntervalListMax, LblSecond1 },
+                new Control[] { LblIntervalNextPage, IntervalNextPageMin, LblTo2, IntervalNextPageMax, LblSecond2 },
+                new Control[] { LblIntervalDetail, IntervalDetailMin, LblTo3, IntervalDetailMax, LblSecond3 },
                 new Control[] { BtnReset },
             })
             {
@@ -72,7 +72,7 @@ namespace Obsalin
             Tab1.BringToFront();
 
             Load += (s, e) => CfgBefore = Session.Cfg.Adapt<AppSettings>();
-            Load += FrmZooplaCoUkSetting_Load;
+            Load += FrmDoplimEcSetting_Load;
             PhoneFormat.SelectedIndexChanged += PhoneFormat_SelectedIndexChanged;
             IsSaveOnlyHasPhone.CheckedChanged += IsSaveOnlyHasPhone_CheckedChanged;
             FilterPhoneInitial.TextChanged += FilterPhoneInitial_TextChanged;

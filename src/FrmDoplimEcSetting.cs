@@ -9,7 +9,7 @@ namespace Obsalin
     public partial class FrmDoplimEcSetting : UIEditForm
     {
         AppSession Session;
-        bool SdhInit = false;
+        bool IsLoaded = false;
         private IContainer components = null;
         private UITabControl Tab1;
         private TabPage TabOptions;
@@ -19,14 +19,14 @@ namespace Obsalin
         private UILabel LblSecond1;
         private UITextBox IntervalListMin;
         private UILabel LblIntervalList;
-        private UILabel uiLabel11;
+        private UILabel LblTo1;
         private UITextBox IntervalListMax;
-        private UILabel uiLabel7;
+        private UILabel LblTo2;
         private UITextBox IntervalNextPageMax;
         private UILabel LblSecond2;
         private UITextBox IntervalNextPageMin;
         private UILabel LblIntervalNextPage;
-        private UILabel uiLabel1;
+        private UILabel LblTo3;
         private UITextBox IntervalDetailMax;
         private UILabel LblSecond3;
         private UITextBox IntervalDetailMin;
@@ -60,13 +60,13 @@ namespace Obsalin
         private void PhoneFormat_SelectedIndexChanged(object sender, EventArgs e)
         {
             Session.Cfg.PhoneFormat = PhoneFormat.Text;
-            if (SdhInit) SetFilterPhoneInitial();
+            if (IsLoaded) SetFilterPhoneInitial();
         }
 
-        private void FrmZooplaCoUkSetting_Load(object sender, EventArgs e)
+        private void FrmDoplimEcSetting_Load(object sender, EventArgs e)
         {
             SetCfg(Session.Cfg);
-            SdhInit = true;
+            IsLoaded = true;
             SetFilterPhoneInitial();
         }
 
@@ -83,7 +83,7 @@ namespace Obsalin
 
         private void FilterPhoneInitial_TextChanged(object sender, EventArgs e)
         {
-            if (SdhInit) SetFilterPhoneInitial();
+            if (IsLoaded) SetFilterPhoneInitial();
         }
 
         public void SetCfg(AppSettings cfg)
@@ -125,23 +125,23 @@ namespace Obsalin
         }
         public void SetFilterPhoneInitial()
         {
-            string e = "";
+            string info = "";
             try
             {
                 FilterPhoneInitial.Text = FilterPhoneInitial.Text.Replace("餑", "");
                 Session.Cfg.FilterPhoneInitial = FilterPhoneInitial.Text;
                 if (!string.IsNullOrEmpty(PhoneFormat.Text) && !string.IsNullOrEmpty(FilterPhoneInitial.Text))
                 {
-                    string s = StringHelper.GetBetween(PhoneFormat.Text, "킰", "⚄");
+                    string prefix = StringHelper.GetBetween(PhoneFormat.Text, "킰", "⚄");
                     if (!string.IsNullOrEmpty(FilterPhoneInitial.Text))
                     {
-                        var pis = FilterPhoneInitial.Text.Split("Ɜ", StringSplitOptions.None);
+                        var initials = FilterPhoneInitial.Text.Split("Ɜ", StringSplitOptions.None);
                         List<string> list = new List<string>();
-                        foreach (var pi in pis)
+                        foreach (var initial in initials)
                         {
-                            list.Add(s + pi + "䎐䎐");
+                            list.Add(prefix + initial + "䎐䎐");
                         }
-                        e = string.Join("⋀⋌", list);
+                        info = string.Join("⋀⋌", list);
                     }
                 }
             }
@@ -149,7 +149,7 @@ namespace Obsalin
             {
                 App.Debug("꜃ꜵꜤ꜖ꜹꜼꜤꜵꜢ꜀ꜸꜿꜾꜵꜙꜾꜹꜤꜹꜱꜼꝪꝰ" + ex.Message, "튫튜튜튁튜");
             }
-            FilterPhoneInitialInfo.Text = e + "䚮䚠" + TranslationTexts.Current.PhoneInitial;
+            FilterPhoneInitialInfo.Text = info + "䚮䚠" + TranslationTexts.Current.PhoneInitial;
         }
 
         protected override void Dispose(bool disposing)
