@@ -23,9 +23,9 @@ public partial class FrmDoplimEc : FrmWithCallBack
 		async Task WaitIntervalAsync()
 		{
 			step = 22;
-			int num2 = new RandomGenerator().RandomNumber(Session.Cfg.IntervalDetailMin, Session.Cfg.IntervalDetailMax);
-			ShowWaiting(num2);
-			await Task.Delay(num2 * 1000);
+			int seconds = new RandomGenerator().RandomNumber(Session.Cfg.IntervalDetailMin, Session.Cfg.IntervalDetailMax);
+			ShowWaiting(seconds);
+			await Task.Delay(seconds * 1000);
 		}
 		Session.LastProcess = global::Module1.SERT("ঐলণওলণশা\u09BB", 335677911);
 		string lastUrl = "";
@@ -60,8 +60,8 @@ public partial class FrmDoplimEc : FrmWithCallBack
 					return;
 				}
 				step = 4;
-				var val = await base.Driver.FindElementSafe("cc(%:\u0017/#\"8-%\"?d\u000C/ -??`k)>>#>\u0013x|xke\u0011", true);
-				if (val != null)
+				var notFound = await base.Driver.FindElementSafe("cc(%:\u0017/#\"8-%\"?d\u000C/ -??`k)>>#>\u0013x|xke\u0011", true);
+				if (notFound != null)
 				{
 					AddLog(string.Format("㈣㈁㈐㈠㈁㈐㈅㈍㈈㉄㈗㈐㈁㈔㉄\u321F㉔㈙㉄㉞㉄\u321F㉕㈙㉄㉉㉄\u321F㉖㈙", step, target.Url, Sunny.UI.BaseConfig<TranslationTexts>.Current.DetailDataNotFound), "撝撫撸撤", true);
 					Session.Targets.RemoveAll((LeadTarget x) => x.Url == target.Url);
@@ -123,20 +123,20 @@ public partial class FrmDoplimEc : FrmWithCallBack
 					continue;
 				}
 				step = 9;
-				var val2 = await base.Driver.FindElementSafe("", true);
-				if (val2 != null)
+				var phoneButton = await base.Driver.FindElementSafe("", true);
+				if (phoneButton != null)
 				{
-					await val2.ScrollIntoViewIfNeededAsync();
-					await val2.ClickAsync();
+					await phoneButton.ScrollIntoViewIfNeededAsync();
+					await phoneButton.ClickAsync();
 					await Task.Delay(3000);
-					var val3 = await base.Driver.WaitElementSafe("", throwOnNotFound: true, 30000);
-					if (val3 != null)
+					var phoneElement = await base.Driver.WaitElementSafe("", throwOnNotFound: true, 30000);
+					if (phoneElement != null)
 					{
-						target.Phone = await val3.GetInnerTextAsync();
+						target.Phone = await phoneElement.GetInnerTextAsync();
 						target.Phone = target.Phone.ReplaceByEmpty(new string[4] { "炁", "䇦", "穝", "雪" }).Trim();
 						if (target.Phone.Contains("\uE8F6"))
 						{
-							await val2.ClickAsync();
+							await phoneButton.ClickAsync();
 							await Task.Delay(2000);
 							var refreshed = await base.Driver.WaitElementSafe("", throwOnNotFound: true, 30000);
 							if (refreshed != null)
@@ -147,30 +147,30 @@ public partial class FrmDoplimEc : FrmWithCallBack
 						}
 						if (!string.IsNullOrEmpty(target.Phone))
 						{
-							string variable = target.Phone.Substring(0, 2);
-							if (variable == "\uDC65\uDC65")
+							string prefix = target.Phone.Substring(0, 2);
+							if (prefix == "\uDC65\uDC65")
 							{
-								string variable2 = target.Phone.GetAfter(variable);
-								target.Phone = "\uEB63" + variable2;
+								string rest = target.Phone.GetAfter(prefix);
+								target.Phone = "\uEB63" + rest;
 							}
-							variable = target.Phone.Substring(0, 1);
-							if (variable == "ቊ")
+							prefix = target.Phone.Substring(0, 1);
+							if (prefix == "ቊ")
 							{
-								target.Phone = target.Phone.GetAfter(variable);
+								target.Phone = target.Phone.GetAfter(prefix);
 							}
 						}
 					}
 				}
 				step = 10;
-				var val4 = await base.Driver.FindElementSafe("ݹݹܷ܍ܖܿܲݫݱܴܢܸ܉ܡܾܷܢܢܥܷܦܦݱ܋", true);
-				if (val4 != null)
+				var phone2Section = await base.Driver.FindElementSafe("ݹݹܷ܍ܖܿܲݫݱܴܢܸ܉ܡܾܷܢܢܥܷܦܦݱ܋", true);
+				if (phone2Section != null)
 				{
-					await val4.ScrollIntoViewIfNeededAsync();
+					await phone2Section.ScrollIntoViewIfNeededAsync();
 					await Task.Delay(1000);
-					var val5 = await base.Driver.WaitElementSafe("", throwOnNotFound: true, 30000);
-					if (val5 != null)
+					var phone2Element = await base.Driver.WaitElementSafe("", throwOnNotFound: true, 30000);
+					if (phone2Element != null)
 					{
-						target.Phone2 = await val5.EvaluateFunctionAsync<string>("", val5);
+						target.Phone2 = await phone2Element.EvaluateFunctionAsync<string>("", phone2Element);
 						target.Phone2 = StringHelper.GetBetween(target.Phone2, "꾘꾜", "旆").ReplaceByEmpty(new string[1] { "흏" }).Trim();
 						if (!string.IsNullOrEmpty(target.Phone2))
 						{
@@ -204,50 +204,50 @@ public partial class FrmDoplimEc : FrmWithCallBack
 						var infoElement = await base.Driver.WaitElementSafe("", throwOnNotFound: true, 30000);
 						if (infoElement != null)
 						{
-							string innerTextAsync = await infoElement.GetInnerTextAsync();
-							if (innerTextAsync.Contains("챁챰챹쳼챳챺챻챺"))
+							string infoText = await infoElement.GetInnerTextAsync();
+							if (infoText.Contains("챁챰챹쳼챳챺챻챺"))
 							{
 								if (string.IsNullOrEmpty(target.Phone))
 								{
-									target.Phone = StringHelper.GetBetween(innerTextAsync, "", "珒").TrimStart();
+									target.Phone = StringHelper.GetBetween(infoText, "", "珒").TrimStart();
 									if (!string.IsNullOrEmpty(target.Phone))
 									{
-										string variable = target.Phone.Substring(0, 2);
-										if (variable == "噐噐")
+										string prefix = target.Phone.Substring(0, 2);
+										if (prefix == "噐噐")
 										{
-											string variable2 = target.Phone.GetAfter(variable);
-											target.Phone = "蒩" + variable2;
+											string rest = target.Phone.GetAfter(prefix);
+											target.Phone = "蒩" + rest;
 										}
-										variable = target.Phone.Substring(0, 1);
-										if (variable == "꿗")
+										prefix = target.Phone.Substring(0, 1);
+										if (prefix == "꿗")
 										{
-											target.Phone = target.Phone.GetAfter(variable);
+											target.Phone = target.Phone.GetAfter(prefix);
 										}
 									}
 								}
 								if (string.IsNullOrEmpty(target.Phone2))
 								{
-									target.Phone2 = StringHelper.GetBetween(innerTextAsync, "⪙⫇⫶⫿⩺⫵⫼⫽⫼⪩", "揯").TrimStart();
+									target.Phone2 = StringHelper.GetBetween(infoText, "⪙⫇⫶⫿⩺⫵⫼⫽⫼⪩", "揯").TrimStart();
 									if (!string.IsNullOrEmpty(target.Phone2))
 									{
-										string variable = target.Phone2.Substring(0, 2);
-										if (variable == "\uE550\uE550")
+										string prefix = target.Phone2.Substring(0, 2);
+										if (prefix == "\uE550\uE550")
 										{
-											string variable2 = target.Phone2.GetAfter(variable);
-											target.Phone2 = "荠" + variable2;
+											string rest = target.Phone2.GetAfter(prefix);
+											target.Phone2 = "荠" + rest;
 										}
-										variable = target.Phone2.Substring(0, 1);
-										if (variable == "⛢")
+										prefix = target.Phone2.Substring(0, 1);
+										if (prefix == "⛢")
 										{
-											target.Phone2 = target.Phone2.GetAfter(variable);
+											target.Phone2 = target.Phone2.GetAfter(prefix);
 										}
 									}
 								}
 							}
-							target.Website = StringHelper.GetBetween(innerTextAsync, "", "뗀").TrimStart();
-							target.State = StringHelper.GetBetween(innerTextAsync, "", "㩃").TrimStart();
-							target.Address = innerTextAsync.GetAfter("").TrimStart();
-							target.City = StringHelper.GetBetween(innerTextAsync, "", "\uE3AD").TrimStart();
+							target.Website = StringHelper.GetBetween(infoText, "", "뗀").TrimStart();
+							target.State = StringHelper.GetBetween(infoText, "", "㩃").TrimStart();
+							target.Address = infoText.GetAfter("").TrimStart();
+							target.City = StringHelper.GetBetween(infoText, "", "\uE3AD").TrimStart();
 							if (target.Website.Contains("⦰⦑⧞⦽⦟⦌⦙⦟⦚⦑"))
 							{
 								target.Website = null;
@@ -304,8 +304,8 @@ public partial class FrmDoplimEc : FrmWithCallBack
 						target.Phone = phonePrefix + digits;
 					}
 					target.Phone = target.Phone.ReplaceByEmpty(new string[6] { "뀍", "ﴋ", "쏜", "궴", "俓", "ᝠ" });
-					string variable = "₀" + phonePrefix;
-					target.Phone = Regex.Replace(target.Phone, variable, "혘");
+					string prefixPattern = "₀" + phonePrefix;
+					target.Phone = Regex.Replace(target.Phone, prefixPattern, "혘");
 				}
 				step = 18;
 				if (!string.IsNullOrEmpty(target.Phone2))
@@ -318,8 +318,8 @@ public partial class FrmDoplimEc : FrmWithCallBack
 						target.Phone2 = phonePrefix + digits;
 					}
 					target.Phone2 = target.Phone2.ReplaceByEmpty(new string[6] { "䭐", "肾", "懶", "\u1779", "끬", "톀" });
-					string variable = "鉔" + phonePrefix;
-					target.Phone2 = Regex.Replace(target.Phone2, variable, "ペ");
+					string prefixPattern = "鉔" + phonePrefix;
+					target.Phone2 = Regex.Replace(target.Phone2, prefixPattern, "ペ");
 				}
 				step = 15;
 				target.Country = "";
@@ -368,9 +368,7 @@ public partial class FrmDoplimEc : FrmWithCallBack
 						step = 20;
 						Invoke((Action)delegate
 						{
-							UIProcessBar progres = Progres;
-							int value = progres.Value;
-							Progres.Value = value + 1;
+							Progres.Value++;
 						});
 						step = 21;
 						if (Session.IsDebug)
@@ -396,8 +394,8 @@ public partial class FrmDoplimEc : FrmWithCallBack
 			int timeout = 10000;
 			for (int i = 0; i < timeout / 100; i++)
 			{
-				int num3 = Result.Datas.Count((Lead x) => x.Progres < 2);
-				if (num3 == 0)
+				int unsaved = Result.Datas.Count((Lead x) => x.Progres < 2);
+				if (unsaved == 0)
 				{
 					break;
 				}
