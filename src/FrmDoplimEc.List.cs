@@ -13,7 +13,7 @@ namespace Obsalin
 {
     public partial class FrmDoplimEc : FrmWithCallBack
     {
-        private async Task<List<HtmlElement>> GetDataDosyas()
+        private async Task<List<HtmlElement>> CollectTargets()
         {
             int phase = 0;
             var _lstContactData = new List<HtmlElement>();
@@ -29,16 +29,15 @@ namespace Obsalin
 
                 HtmlElement[] spans = await Driver.WaitElementsSafe("//a[@class='LinkSurUnNom']", true, 30000);
 
-                HtmlElement[] spans2 = await Driver.WaitElementsSafe("//span[@class='spanTxtLien']//a[1]", true, 30000);
-                HtmlElement[] arrTarget = spans2;
-                for (int i = 0; i < arrTarget.Length; i++)
+                HtmlElement[] itemLinks = await Driver.WaitElementsSafe("//span[@class='spanTxtLien']//a[1]", true, 30000);
+                for (int i = 0; i < itemLinks.Length; i++)
                 {
-                    HtmlElement htmlElement = arrTarget[i];
-                    await arrTarget[i].ScrollIntoViewIfNeededAsync();
-                    string spanNomOnClick = await htmlElement.GetOuterHtmlAsync();
-                    if (!string.IsNullOrEmpty(spanNomOnClick))
+                    HtmlElement htmlElement = itemLinks[i];
+                    await htmlElement.ScrollIntoViewIfNeededAsync();
+                    string outerHtml = await htmlElement.GetOuterHtmlAsync();
+                    if (!string.IsNullOrEmpty(outerHtml))
                     {
-                        LstStr.Add(spanNomOnClick);
+                        LstStr.Add(outerHtml);
                         _lstContactData.Add(htmlElement);
                     }
                 }
@@ -60,14 +59,14 @@ namespace Obsalin
                     phase = 6;
                     string merchantDetailContent = "";
 
-                    string merchantDetailUrl1 = LstStr[_LstStrCounter];
+                    string itemHtml = LstStr[_LstStrCounter];
 
-                    var document1 = Parser.ParseDocument(merchantDetailUrl1);
+                    var document = Parser.ParseDocument(itemHtml);
 
                     _LstStrCounter++;
 
                     phase = 7;
-                    var links = document1.GetElementsByTagName("ᝧ");
+                    var links = document.GetElementsByTagName("ᝧ");
                     if (links.Length > 0)
                     {
                         phase = 8;
@@ -83,11 +82,11 @@ namespace Obsalin
                         phase = 10;
                         if (!string.IsNullOrEmpty(merchantDetailContent))
                         {
-                            string merchantId2 = StringHelper.GetBetween(merchantLink, "硑硜砕", "㡕");
+                            string merchantId = StringHelper.GetBetween(merchantLink, "硑硜砕", "㡕");
 
-                            if (Session.Targets.Where(a => a.ExtId == merchantId2).Count() == 0)
+                            if (Session.Targets.Where(a => a.ExtId == merchantId).Count() == 0)
                             {
-                                Session.Targets.Add(new LeadTarget(merchantId2, merchantDetailContent, merchantLink, this.ToolCode, Session.SearchKeyword));
+                                Session.Targets.Add(new LeadTarget(merchantId, merchantDetailContent, merchantLink, this.ToolCode, Session.SearchKeyword));
                             }
                         }
                     }

@@ -50,7 +50,7 @@ namespace Obsalin
                                 idx = 12;
                                 Session.IsStopScroll = true;
                                 AddLog(BaseConfig<TranslationTexts>.Current.ReachedLimitList, "", true);
-                                await GetDataDosyas();
+                                await CollectTargets();
                                 DetailV2();
                                 return;
                             }
@@ -62,7 +62,7 @@ namespace Obsalin
                                     idx = 11;
                                     Session.IsStopScroll = true;
                                     AddLog(string.Format("{0} {1}", BaseConfig<TranslationTexts>.Current.ReachedLimitScroll, Session.ScrollKe), Module1.SERT("鱅鱢鱪鱣", 1771281420), true);
-                                    await GetDataDosyas();
+                                    await CollectTargets();
                                     DetailV2();
                                     return;
                                 }
@@ -80,21 +80,21 @@ namespace Obsalin
                     }
 
                     idx = 13;
-                    var data = await GetDataDosyas();
-                    var i = data.Count;
+                    var data = await CollectTargets();
+                    var count = data.Count;
 
                     if (Session.IsDebug)
                     {
-                        AddLog(string.Format(Module1.SERT("\u202A‛”‟⁚\u2001⁊\u2007⁚⁗⁚\u2001⁋\u2007⁚‟‖‟‗‟—\u200E\u2009⁚⁗⁚\u202B\u200F‟\u200F‟⁚\u2001⁈\u2007⁚„‛\u200E‛", 374939770), Session.Page, i, Session.Targets.Count), Module1.SERT("焺焝焕焜", 1811444083), true);
+                        AddLog(string.Format(Module1.SERT("\u202A‛”‟⁚\u2001⁊\u2007⁚⁗⁚\u2001⁋\u2007⁚‟‖‟‗‟—\u200E\u2009⁚⁗⁚\u202B\u200F‟\u200F‟⁚\u2001⁈\u2007⁚„‛\u200E‛", 374939770), Session.Page, count, Session.Targets.Count), Module1.SERT("焺焝焕焜", 1811444083), true);
                     }
 
 
                     idx = 14;
-                    if (i > 0)
+                    if (count > 0)
                     {
 
                         idx = 15;
-                        await GetDataDosyas();
+                        await CollectTargets();
                         if (!Session.IsProcessing)
                             return;
 
@@ -118,7 +118,7 @@ namespace Obsalin
                             }
 
                             idx = 20;
-                            if (i >= 3)
+                            if (count >= 3)
                             {
                                 Session.Page += 1;
                                 Session.ScrollKe = 1;
