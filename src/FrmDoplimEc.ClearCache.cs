@@ -9,7 +9,7 @@ namespace Obsalin
     public partial class FrmDoplimEc : FrmWithCallBack
     {
         /// <summary>
-        /// 清除浏览器缓存后重新打开页面
+        /// Clears the browser cache, then opens the page again.
         /// </summary>
         private async void ClearCacheButton_Click(object sender, EventArgs e)
         {

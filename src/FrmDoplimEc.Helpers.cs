@@ -63,9 +63,9 @@ namespace Obsalin
         {
             var Browser = Obsalin.clsBrowser.Browser ?? new Obsalin.clsBrowser().GetWebView();
             var Elements = (await Browser.GetElementsAsync("div.imgCut"))
-                                        .Where(Port => Port.OuterHTML.Contains("translate("))
-                                        .Select(Port => Port.ParentElement)
-                                        .Where(Port => Port != null)
+                                        .Where(element => element.OuterHTML.Contains("translate("))
+                                        .Select(element => element.ParentElement)
+                                        .Where(element => element != null)
                                         .ToList();
 
             return Elements;

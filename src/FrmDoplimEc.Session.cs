@@ -115,7 +115,7 @@ namespace Obsalin
             public FrmDoplimEc Owner;
             public int Step;
 
-            public void Start2()
+            public void Start()
             {
                 Step = 1;
                 if (Owner.Session.IsProcessing)

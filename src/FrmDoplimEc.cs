@@ -275,7 +275,7 @@ namespace Obsalin
             worker.Step = 0;
             try
             {
-                this.Invoke(new Action(worker.Start2));
+                this.Invoke(new Action(worker.Start));
             }
             catch (Exception ex)
             {
